@@ -1360,7 +1360,7 @@ namespace Падло
                         Run run = new Run
                         {
                             FontWeight = BoldBool ? FontWeights.Bold : FontWeights.Normal,
-                            FontStyle = StrikeThroughBool ? FontStyles.Italic : FontStyles.Normal
+                            FontStyle = ItalicBool ? FontStyles.Italic : FontStyles.Normal
                         };
                         run.Text = StringArray[i];
                         if (DecorBool)
