@@ -1100,7 +1100,8 @@ namespace Падло
         /// <summary>
         /// Splits text into plain pieces and whole "[...]" tokens. For example, "a[FB]b[/FB]" gives
         /// "a", "[FB]", "b", "[/FB]", "". A final empty piece is always added once the text is used
-        /// up, and TextToTag renders it as an empty run.
+        /// up, and TextToTag renders it as an empty run. A "[" without a following "]" leaves the
+        /// rest as one text piece.
         /// </summary>
         private List<string> CustomSplitter(string text)
         {
@@ -1117,6 +1118,11 @@ namespace Падло
                         break;
                     }
                     int secondIndex = recurText.IndexOf(']', firstIndex);
+                    if (secondIndex == -1)
+                    {
+                        splittedText.Add(recurText);
+                        break;
+                    }
                     if (firstIndex == 0)
                     {
                         // The token runs from '[' to the first ']' after it, both included.
