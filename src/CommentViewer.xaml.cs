@@ -86,14 +86,17 @@ namespace Падло
             {
                 if (query.IsDBNull(0))
                 {
+                    query.Close();
                     return null;
                 }
                 else
                 {
                     string comment = query.GetString(0);
+                    query.Close();
                     return comment;
                 }
             }
+            query.Close();
             return null;
         }
         /// <summary>
