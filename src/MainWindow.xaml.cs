@@ -234,8 +234,7 @@ namespace Падло
             else { tableName = editorTableName; }
 
             // Re-importing an existing name first removes its content, then its blocks, then its
-            // all_tables row, and creates a new row. If the dialog is declined, nothing is deleted
-            // and no row is created. The lines are then appended to the existing table.
+            // all_tables row, and creates a new row. If the dialog is declined, nothing is written.
             if (CheckTableName(tableName))
             {
                 var dialog = new TableName_is_exists(tableName);
@@ -254,6 +253,10 @@ namespace Падло
                     cmd2.Parameters.AddWithValue("@name", tableName);
                     cmd2.ExecuteScalar();
                     CreateTabledb(tableName, catId);
+                }
+                else
+                {
+                    return;
                 }
             }
             else
