@@ -237,14 +237,13 @@ namespace Падло
                 MessageBox.Show("Не задана категория", "Editor");
                 return;
             }
-            // Trimming '\r' below also handles CRLF input; single quotes are doubled for later use
-            // inside SQL literals.
+            // Trimming '\r' below also handles CRLF input.
             string[] symbols = EditorPole.Text.Split(new[] { "\n" }, StringSplitOptions.None);
             char[] myChars = new char[] { '\n', '\r' };
 
             for (int row = 0; row < symbols.Length; row++)
             {
-                newDocument.Add(symbols[row].Trim(myChars).Replace("'", "''"));
+                newDocument.Add(symbols[row].Trim(myChars));
                 // Rows 0–2 (header, code, tooltip) may be blank; any later blank line stops the
                 // preview.
                 if (string.IsNullOrWhiteSpace(newDocument[row]) && row > 2)
