@@ -1727,7 +1727,7 @@ namespace Падло
                 // without a reload.
                 SQLiteCommand cmd = new SQLiteCommand($"update blocks set Color = 'White' where id_table = {id};" + $"update content set Color = 'White' where id_block IN({SearchBlockInTable(id)});", CONNECT);
                 cmd.ExecuteScalar();
-                var array = SearchBlockInTable(id).Split(new char[] { ',' });
+                var array = SearchBlockInTable(id).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < array.Length; i++)
                 {
                     TreeViewItem block = SearchTreeViewItem("block" + array[i]);
@@ -1739,7 +1739,7 @@ namespace Падло
                         if (item is Rectangle) (item as Rectangle).Fill = Brushes.White;
                     }
                 }
-                var array2 = SearchContentInTable(id).Split(new char[] { ',' });
+                var array2 = SearchContentInTable(id).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < array2.Length; i++)
                 {
                     TreeViewItem block = SearchTreeViewItem("content" + array2[i]);
