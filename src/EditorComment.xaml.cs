@@ -29,7 +29,8 @@ namespace Падло
             InitializeComponent();
             
             var tmp = LoadComment(id);
-            DrawComment(tmp);
+            if (tmp != null)
+                DrawComment(tmp);
         }
         public EditorComment(string tableName, int idString)
         {            
@@ -84,7 +85,8 @@ namespace Падло
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
             // Only the editing constructor fills Code, through DrawComment, so an empty code means
-            // the window was opened for a new comment.
+            // the window was opened for a new comment, or the comment to edit could not be loaded
+            // and is saved as a new one.
             if (string.IsNullOrEmpty(Code.Text)) // если новый 
             {
                 if (string.IsNullOrEmpty(Header.Text))
