@@ -33,7 +33,8 @@ namespace Падло
                 Title = Title + " " + LoadHeadDocument(tableName);
                 LoadAndDrawAllCAtegories();
                 Document document = LoadData(tableName);
-                DrawTable(document);
+                if (document != null)
+                    DrawTable(document);
             }
         }
         /// <summary>
@@ -180,6 +181,7 @@ namespace Падло
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                return null;
             }
             return document;
         } 
