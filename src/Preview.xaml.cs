@@ -457,6 +457,7 @@ namespace Падло
             catch (Exception er)
             {
                 MessageBox.Show(er.Message, "LOADDATA");
+                buttonState = false;
             }
             return allTables;
 
@@ -858,6 +859,7 @@ namespace Падло
             catch (Exception er)
             {
                 MessageBox.Show(er.Message, "DrawAllTables(---)");
+                buttonState = false;
             }
         }
         /// <summary>
