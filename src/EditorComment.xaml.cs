@@ -108,7 +108,7 @@ namespace Падло
                     );
                     cmd.ExecuteScalar();
                     // узнаем код добавленного комментария 
-                    SQLiteCommand read = new SQLiteCommand(string.Format("select id from comments where Header = '{0}' and Status = {1} and Date = '{2}' and Text = '{3}'", Header.Text.Replace("'", "''"), Status.SelectedIndex, Date.Text, TextEditor.Text.Replace("'", "''")), CONNECT);
+                    SQLiteCommand read = new SQLiteCommand(string.Format("select id from comments where Header = '{0}' and Status = {1} and Date = '{2}' and Text = '{3}' order by id desc", Header.Text.Replace("'", "''"), Status.SelectedIndex, Date.Text, TextEditor.Text.Replace("'", "''")), CONNECT);
                     // If no row matches, ExecuteScalar returns null and Convert.ToInt32 turns it
                     // into 0.
                     int test = Convert.ToInt32(read.ExecuteScalar());
