@@ -529,7 +529,7 @@ namespace Падло
                                             TmpString += "jo";
                                             break;
                                         case 'ж':
-                                            TmpString += "g";
+                                            TmpString += "zh";
                                             break;
                                         case 'з':
                                             TmpString += "z";
@@ -589,7 +589,7 @@ namespace Падло
                                             TmpString += "shh";
                                             break;
                                         case 'ы':
-                                            TmpString += "a";
+                                            TmpString += "y";
                                             break;
                                         case 'ъ':
                                             break;

@@ -297,7 +297,7 @@ namespace Падло
                                     TR += "jo";
                                     break;
                                 case 'ж':
-                                    TR += "g";
+                                    TR += "zh";
                                     break;
                                 case 'з':
                                     TR += "z";
@@ -357,7 +357,7 @@ namespace Падло
                                     TR += "shh";
                                     break;
                                 case 'ы':
-                                    TR += "a";
+                                    TR += "y";
                                     break;
                                 case 'ъ':
                                     break;
