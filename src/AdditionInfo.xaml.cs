@@ -25,10 +25,11 @@ namespace Падло
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // Mouse position relative to no element, offset by 20 so the popup opens just below
-            // and right of the pointer.
-            Top = Mouse.GetPosition(null).Y + 20;
-            Left = Mouse.GetPosition(null).X + 20;
+            // Pointer position on the screen, offset by 20 so the popup opens just below and
+            // right of the pointer.
+            Point mousePos = PointToScreen(Mouse.GetPosition(this));
+            Top = mousePos.Y + 20;
+            Left = mousePos.X + 20;
         }
     }
 }

@@ -1087,8 +1087,8 @@ namespace Падло
             Point mousePosvin = this.PointToScreen(mousePos);
             AdditionInfo AI = new AdditionInfo((sender as TextBlock).Tag.ToString());
             AI.Owner = this;
-            AI.Left = Mouse.GetPosition(null).Y;
-            AI.Top = Mouse.GetPosition(null).X;
+            AI.Left = mousePosvin.X;
+            AI.Top = mousePosvin.Y;
             AI.Show();
         }
 
