@@ -62,6 +62,7 @@ namespace Падло
                         Date = sQLiteDataReader.GetString(3)                        
                     };
                 }
+                sQLiteDataReader.Close();
                 return tmp;
             }
             catch (Exception ex)

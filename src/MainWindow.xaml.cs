@@ -198,6 +198,7 @@ namespace Падло
                 {
                     ids.Add(read.GetInt32(0));
                 }
+                read.Close();
                 if (ids.Count > 0)
                 {
                     for (int i = 0; i < ids.Count; i++)
@@ -353,6 +354,7 @@ namespace Падло
                         id = read.GetInt32(0) + 1;
                     }
                 }
+                read.Close();
                 // The optional column names and their pre-quoted values are appended in the same
                 // order: ToolTip, Color, Comment. Each pair is present or absent together.
                 SQLiteCommand cmd2 = new SQLiteCommand($"insert into blocks ('id','Text','id_table' {toolname} {color_name} {comment_name}) values ({id},@text, {idTable}  {tooltip} {color} {background})", CONNECT);

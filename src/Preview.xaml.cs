@@ -164,6 +164,7 @@ namespace Падло
                                     blockMaxId = maxIdReader.GetInt32(0) + 1;
                                 }
                             }
+                            maxIdReader.Close();
                             SQLiteCommand addBlock = new SQLiteCommand($@"insert into blocks ('id','Text','id_table' {toolTipGet} {colorGet} {commentGet}) values ({blockMaxId},'{text.Replace("'", "''")}', {idTable}  {toolTip} {color} {comment})", CONNECT);
                             addBlock.ExecuteScalar();
                             currentIdBlock = blockMaxId;
