@@ -131,5 +131,9 @@ namespace Падло
             editorComment.ShowDialog();
             UpdateComment();
         }
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            CONNECT.Close();
+        }
     }
 }

@@ -395,5 +395,9 @@ namespace Падло
             }
             return BlockString;
         }
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            CONNECT.Close();
+        }
     }
 }

@@ -164,5 +164,9 @@ namespace Падло
         }
 
         private static string directory = AppDomain.CurrentDomain.BaseDirectory;
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            CONNECT.Close();
+        }
     }
 }

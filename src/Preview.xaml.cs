@@ -1178,6 +1178,10 @@ namespace Падло
             }
 
         }
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            CONNECT.Close();
+        }
         #endregion
     }
 }
