@@ -83,16 +83,16 @@ namespace Падло
                 {
                     if (i == 0)
                     {
-                        SQLiteCommand сommandText = new SQLiteCommand("update all_tables set Header = '" + data[0].Replace("'", "''") + "' where id = 0", CONNECT);
-                        сommandText.ExecuteScalar();
+                        SQLiteCommand setHeader = new SQLiteCommand("update all_tables set Header = '" + data[0].Replace("'", "''") + "' where id = 0", CONNECT);
+                        setHeader.ExecuteScalar();
 
                     }
                     else if (i == 1)
                     {
                         if (!string.IsNullOrWhiteSpace(data[1]))
                         {
-                            SQLiteCommand сommandTh = new SQLiteCommand("update all_tables set CODE = '" + data[i].Replace("'", "''") + "' where id = 0", CONNECT);
-                            сommandTh.ExecuteScalar();
+                            SQLiteCommand setCode = new SQLiteCommand("update all_tables set CODE = '" + data[i].Replace("'", "''") + "' where id = 0", CONNECT);
+                            setCode.ExecuteScalar();
                         }
 
                     }
@@ -100,8 +100,8 @@ namespace Падло
                     {
                         if (!string.IsNullOrWhiteSpace(data[2]))
                         {
-                            SQLiteCommand сommandTh = new SQLiteCommand("update all_tables set ToolTIp = '" + data[i].Replace("'", "''") + "' where  id = 0", CONNECT);
-                            сommandTh.ExecuteScalar();
+                            SQLiteCommand setToolTip = new SQLiteCommand("update all_tables set ToolTIp = '" + data[i].Replace("'", "''") + "' where  id = 0", CONNECT);
+                            setToolTip.ExecuteScalar();
                         }
                     }
                     else
@@ -180,9 +180,6 @@ namespace Падло
                             comment = string.Empty,
                                 color = string.Empty;
 
-                            // This value is not used for the insert; Tabulation below is
-                            // recomputed from the raw line.
-                            int TableationCount = 0;
                             // The tuple is read by position, the same way as for blocks. Item1
                             // holds the comment even though SplitString names that element
                             // toolTip.
@@ -191,7 +188,6 @@ namespace Падло
                             toolTip = stringData.Item2;
                             color = stringData.Item3;
                             text = stringData.Item4;
-                            TableationCount = stringData.Item5;
                             string toolTipGet, commentGet, colorGet;
                             toolTipGet = toolTip == string.Empty ? string.Empty : ",ToolTip";
                             colorGet = color == string.Empty ? string.Empty : ",Color";
@@ -202,8 +198,8 @@ namespace Падло
                             // All tabs are removed from the stored text, including tabs inside the
                             // line. Content id is left to the database, and LoadAllTAbles relies
                             // on ascending id to restore line order.
-                            SQLiteCommand addBlock = new SQLiteCommand($@"insert into content ('Text','id_block' ,'Tabulation' {toolTipGet} {colorGet} {commentGet}) values ('{text.Replace("\t", string.Empty).Replace("'", "''")}', {currentIdBlock} , {Tabulation} {toolTip} {color} {comment})", CONNECT);
-                            addBlock.ExecuteScalar();
+                            SQLiteCommand addContent = new SQLiteCommand($@"insert into content ('Text','id_block' ,'Tabulation' {toolTipGet} {colorGet} {commentGet}) values ('{text.Replace("\t", string.Empty).Replace("'", "''")}', {currentIdBlock} , {Tabulation} {toolTip} {color} {comment})", CONNECT);
+                            addContent.ExecuteScalar();
 
                             #endregion
                         }
@@ -245,7 +241,6 @@ namespace Падло
         {
             stroka = stroka.ToLower();
             string engName = string.Empty;
-            string russ = string.Empty;
 
             char[] num = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
             // Consecutive spaces produce empty words, and each empty word still adds its own '_'
