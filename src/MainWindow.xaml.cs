@@ -92,32 +92,32 @@ namespace Падло
 
         private (string, string, string, string) SplitBlock(string stroka) // стринг лист без табуляции , бэкграунд, комментарий
         {
-            string comment = string.Empty;
             string tooltip = string.Empty;
-            string background = string.Empty;
+            string color = string.Empty;
+            string comment = string.Empty;
             stroka = stroka.Replace("\t", string.Empty);
-            int indexBlockComment = stroka.IndexOf("//");
-            int indexBlockTool = -1;
+            int indexBlockToolstart = stroka.IndexOf("//");
+            int indexBlockToolend = -1;
             // The check is "> 0", not ">= 0", so a "//" at the very start of the line is never
-            // treated as a comment. The same rule applies to "[CLR]" and "[COM]" below.
-            if (indexBlockComment > 0)
-                indexBlockTool = stroka.IndexOf("[", indexBlockComment);
-            // Without a later "[", the comment runs to the end of the line. Otherwise it stops
+            // treated as a tooltip. The same rule applies to "[CLR]" and "[COM]" below.
+            if (indexBlockToolstart > 0)
+                indexBlockToolend = stroka.IndexOf("[", indexBlockToolstart);
+            // Without a later "[", the tooltip runs to the end of the line. Otherwise it stops
             // just before the first "[" after the "//", so any tags that follow are still parsed.
-            if (indexBlockComment > 0 && indexBlockTool == -1)
+            if (indexBlockToolstart > 0 && indexBlockToolend == -1)
             {
-                comment = stroka.Substring(indexBlockComment, stroka.Length - indexBlockComment);
-                stroka = stroka.Replace(comment, string.Empty);
+                tooltip = stroka.Substring(indexBlockToolstart, stroka.Length - indexBlockToolstart);
+                stroka = stroka.Replace(tooltip, string.Empty);
                 // The value is pre-formatted as ",'text'" with single quotes doubled, so it can be
                 // spliced straight into an INSERT values list. An empty string means the column is
                 // left out.
-                comment = $",'{comment.Replace("'", "''")}'";
+                tooltip = $",'{tooltip.Replace("'", "''")}'";
             }
-            else if (indexBlockComment > 0 && indexBlockTool > 0)
+            else if (indexBlockToolstart > 0 && indexBlockToolend > 0)
             {
-                comment = stroka.Substring(indexBlockComment, indexBlockTool - indexBlockComment);
-                stroka = stroka.Replace(comment, string.Empty);
-                comment = $",'{comment.Replace("'", "''")}'";
+                tooltip = stroka.Substring(indexBlockToolstart, indexBlockToolend - indexBlockToolstart);
+                stroka = stroka.Replace(tooltip, string.Empty);
+                tooltip = $",'{tooltip.Replace("'", "''")}'";
             }
             int indexBlockCLRstart = stroka.IndexOf("[CLR]");
             int indexBlockCLRend = stroka.IndexOf("[/CLR]");
@@ -126,24 +126,23 @@ namespace Падло
                 // The length is end - start + 6, where 6 is the length of "[/CLR]", so the closing
                 // tag is included. Example: start 10, end 20 gives length 16, covering positions
                 // 10 to 25.
-                tooltip = stroka.Substring(indexBlockCLRstart, indexBlockCLRend - (indexBlockCLRstart - 6));
-                stroka = stroka.Replace(tooltip, string.Empty);
-                tooltip = tooltip.Replace("[CLR]", string.Empty).Replace("[/CLR]", string.Empty);
-                tooltip = $",'{tooltip.Replace("'", "''")}'";
+                color = stroka.Substring(indexBlockCLRstart, indexBlockCLRend - (indexBlockCLRstart - 6));
+                stroka = stroka.Replace(color, string.Empty);
+                color = color.Replace("[CLR]", string.Empty).Replace("[/CLR]", string.Empty);
+                color = $",'{color.Replace("'", "''")}'";
             }
             int indexBlockCOMstart = stroka.IndexOf("[COM]");
             int indexBlockCOMend = stroka.IndexOf("[/COM]");
             if (indexBlockCOMstart > 0 && indexBlockCOMend > 0)
             {
                 // Same arithmetic as for CLR, because "[/COM]" is also 6 characters long.
-                background = stroka.Substring(indexBlockCOMstart, indexBlockCOMend - (indexBlockCOMstart - 6));
-                stroka = stroka.Replace(background, string.Empty);
-                background = background.Replace("[COM]", string.Empty).Replace("[/COM]", string.Empty);
-                background = $",'{background.Replace("'", "''")}'";
+                comment = stroka.Substring(indexBlockCOMstart, indexBlockCOMend - (indexBlockCOMstart - 6));
+                stroka = stroka.Replace(comment, string.Empty);
+                comment = comment.Replace("[COM]", string.Empty).Replace("[/COM]", string.Empty);
+                comment = $",'{comment.Replace("'", "''")}'";
             }
-            // The positions are (COM text, // text, CLR text, remaining text). The local names in
-            // this method do not match these positions; callers go by position.
-            return (background, comment, tooltip, stroka);
+            // The positions are (COM text, // text, CLR text, remaining text).
+            return (comment, tooltip, color, stroka);
         }
 
         private string SearchBlockInTable(int idTable)//finc - по ид таблицы получает перечисление ид по block
@@ -325,19 +324,19 @@ namespace Падло
                 }
             }
 
-            // Despite the names, Item1 (the [COM] text) goes to the Comment column, Item2 (the //
-            // text) goes to ToolTip, and Item3 (the [CLR] text) goes to Color.
+            // Item1 (the [COM] text) goes to the Comment column, Item2 (the // text) goes to
+            // ToolTip, and Item3 (the [CLR] text) goes to Color.
             int SaveAndReturnIDBlock(int i)
             {
                 (string, string, string, string) SplitedStrings = SplitBlock(data[i]);
-                string background = SplitedStrings.Item1;
+                string comment = SplitedStrings.Item1;
                 string tooltip = SplitedStrings.Item2;
                 string color = SplitedStrings.Item3;
                 string text = SplitedStrings.Item4;
 
                 string toolname = tooltip == string.Empty ? string.Empty : ",ToolTip";
                 string color_name = color == string.Empty ? string.Empty : ",Color";
-                string comment_name = background == string.Empty ? string.Empty : ",Comment";
+                string comment_name = comment == string.Empty ? string.Empty : ",Comment";
                 int id = -1;
                 // The id is computed as max(id) + 1, or 1 when the table is empty, so it is known
                 // before the insert and can be handed to the content rows that follow.
@@ -357,7 +356,7 @@ namespace Падло
                 read.Close();
                 // The optional column names and their pre-quoted values are appended in the same
                 // order: ToolTip, Color, Comment. Each pair is present or absent together.
-                SQLiteCommand cmd2 = new SQLiteCommand($"insert into blocks ('id','Text','id_table' {toolname} {color_name} {comment_name}) values ({id},@text, {idTable}  {tooltip} {color} {background})", CONNECT);
+                SQLiteCommand cmd2 = new SQLiteCommand($"insert into blocks ('id','Text','id_table' {toolname} {color_name} {comment_name}) values ({id},@text, {idTable}  {tooltip} {color} {comment})", CONNECT);
                 cmd2.Parameters.AddWithValue("@text", text);
                 cmd2.ExecuteScalar();
                 return id;
@@ -366,16 +365,16 @@ namespace Падло
             void SaveAndReturnIDContent(int i)
             {
                 (string, string, string, string, int) SplitedStrings = SplitString(data[i]);
-                string background = SplitedStrings.Item1;
+                string comment = SplitedStrings.Item1;
                 string tooltip = SplitedStrings.Item2;
                 string color = SplitedStrings.Item3;
                 string text = SplitedStrings.Item4;
                 string toolname = tooltip == string.Empty ? string.Empty : ",ToolTip";
                 string color_name = color == string.Empty ? string.Empty : ",Color";
-                string comment_name = background == string.Empty ? string.Empty : ",Comment";
+                string comment_name = comment == string.Empty ? string.Empty : ",Comment";
                 // The tab count is taken from the raw line, because SplitString removes the tabs.
                 int tabulationCounter = TabulationCounter(data[i]);
-                SQLiteCommand cmd2 = new SQLiteCommand($"insert into content ('Text','id_block' ,'Tabulation' {toolname} {color_name} {comment_name}) values (@text, {currentIdBlock} , {tabulationCounter} {tooltip} {color} {background})", CONNECT);
+                SQLiteCommand cmd2 = new SQLiteCommand($"insert into content ('Text','id_block' ,'Tabulation' {toolname} {color_name} {comment_name}) values (@text, {currentIdBlock} , {tabulationCounter} {tooltip} {color} {comment})", CONNECT);
                 cmd2.Parameters.AddWithValue("@text", text.Replace("\t", string.Empty));
                 cmd2.ExecuteScalar();
             }
@@ -405,48 +404,48 @@ namespace Падло
         private (string, string, string, string, int) SplitString(string stroka)//табуляция , ссылка , коментарий , цвет , все что осталось
         {
             int tabulation = 0;
-            string backgroudn = string.Empty;
-            string comment = string.Empty;
+            string color = string.Empty;
             string tooltip = string.Empty;
+            string comment = string.Empty;
             tabulation = TabulationCounter(stroka);
             stroka = stroka.Replace("\t", string.Empty);
-            int indexBlockComment = stroka.IndexOf("//");
-            int indexBlockTool = -1;
-            if (indexBlockComment > 0)
-                indexBlockTool = stroka.IndexOf("[", indexBlockComment);
-            if (indexBlockComment > 0 && indexBlockTool == -1)
+            int indexBlockToolstart = stroka.IndexOf("//");
+            int indexBlockToolend = -1;
+            if (indexBlockToolstart > 0)
+                indexBlockToolend = stroka.IndexOf("[", indexBlockToolstart);
+            if (indexBlockToolstart > 0 && indexBlockToolend == -1)
             {
-                comment = stroka.Substring(indexBlockComment, stroka.Length - indexBlockComment);
-                stroka = stroka.Replace(comment, string.Empty);
-                comment = $",'{comment.Replace("'", "''")}'";
+                tooltip = stroka.Substring(indexBlockToolstart, stroka.Length - indexBlockToolstart);
+                stroka = stroka.Replace(tooltip, string.Empty);
+                tooltip = $",'{tooltip.Replace("'", "''")}'";
             }
-            else if (indexBlockComment > 0 && indexBlockTool > 0)
+            else if (indexBlockToolstart > 0 && indexBlockToolend > 0)
             {
-                comment = stroka.Substring(indexBlockComment, indexBlockTool - indexBlockComment);
-                stroka = stroka.Replace(comment, string.Empty);
-                comment = $",'{comment.Replace("'", "''")}'";
+                tooltip = stroka.Substring(indexBlockToolstart, indexBlockToolend - indexBlockToolstart);
+                stroka = stroka.Replace(tooltip, string.Empty);
+                tooltip = $",'{tooltip.Replace("'", "''")}'";
             }
             int indexBlockCLRstart = stroka.IndexOf("[CLR]");
             int indexBlockCLRend = stroka.IndexOf("[/CLR]");
             if (indexBlockCLRstart > 0 && indexBlockCLRend > 0)
             {
-                backgroudn = stroka.Substring(indexBlockCLRstart, indexBlockCLRend - (indexBlockCLRstart - 6));
-                stroka = stroka.Replace(backgroudn, string.Empty);
-                backgroudn = backgroudn.Replace("[CLR]", string.Empty).Replace("[/CLR]", string.Empty);
-                backgroudn = $",'{backgroudn.Replace("'", "''")}'";
+                color = stroka.Substring(indexBlockCLRstart, indexBlockCLRend - (indexBlockCLRstart - 6));
+                stroka = stroka.Replace(color, string.Empty);
+                color = color.Replace("[CLR]", string.Empty).Replace("[/CLR]", string.Empty);
+                color = $",'{color.Replace("'", "''")}'";
             }
             int indexBlockCOMstart = stroka.IndexOf("[COM]");
             int indexBlockCOMend = stroka.IndexOf("[/COM]");
             if (indexBlockCOMstart > 0 && indexBlockCOMend > 0)
             {
-                tooltip = stroka.Substring(indexBlockCOMstart, indexBlockCOMend - (indexBlockCOMstart - 6));
-                stroka = stroka.Replace(tooltip, string.Empty);
-                tooltip = tooltip.Replace("[COM]", string.Empty).Replace("[/COM]", string.Empty);
-                tooltip = $",'{tooltip.Replace("'", "''")}'";
+                comment = stroka.Substring(indexBlockCOMstart, indexBlockCOMend - (indexBlockCOMstart - 6));
+                stroka = stroka.Replace(comment, string.Empty);
+                comment = comment.Replace("[COM]", string.Empty).Replace("[/COM]", string.Empty);
+                comment = $",'{comment.Replace("'", "''")}'";
             }
             // The same positional layout as SplitBlock is used, plus the leading tab count as
             // Item5.
-            return (tooltip, comment, backgroudn, stroka, tabulation);
+            return (comment, tooltip, color, stroka, tabulation);
         }
 
         private bool CheckTableName(string tableName)

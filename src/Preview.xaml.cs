@@ -180,9 +180,7 @@ namespace Падло
                             comment = string.Empty,
                                 color = string.Empty;
 
-                            // The tuple is read by position, the same way as for blocks. Item1
-                            // holds the comment even though SplitString names that element
-                            // toolTip.
+                            // The tuple is read by position, the same way as for blocks.
                             var stringData = SplitString(data[i]);
                             comment = stringData.Item1;
                             toolTip = stringData.Item2;
@@ -466,7 +464,7 @@ namespace Падло
         /// is returned as ",'value'" with quotes doubled, ready to append to a VALUES list. Parts
         /// not found are returned as empty strings.
         /// </summary>
-        private (string toolTip, string comment, string color, string text, int tabulation) SplitString(string stroka)
+        private (string comment, string toolTip, string color, string text, int tabulation) SplitString(string stroka)
         {
             int tabulation = 0;
             string ToolTip = string.Empty;
