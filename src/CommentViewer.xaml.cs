@@ -67,11 +67,11 @@ namespace Падло
             CommentView.Items.Refresh();
             string listComment = FindCommetString(TableName,IdString);
             List<Comment> data = LoadComment(listComment);
-            List<Comment> onefile = (from comment in data where comment.Status == 1 select comment).OrderByDescending((comment) => comment.Date).ToList();
-            List<Comment> committed = (from comment in data where comment.Status == 0 select comment).OrderByDescending((comment) => comment.Date).ToList();
+            List<Comment> opened = (from comment in data where comment.Status == 1 select comment).OrderByDescending((comment) => comment.Date).ToList();
+            List<Comment> closed = (from comment in data where comment.Status == 0 select comment).OrderByDescending((comment) => comment.Date).ToList();
             List<Comment> allData = new List<Comment>();
-            allData.AddRange(onefile);
-            allData.AddRange(committed);
+            allData.AddRange(opened);
+            allData.AddRange(closed);
             CommentView.ItemsSource = allData;
         }
         /// <summary>

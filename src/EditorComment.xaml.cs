@@ -28,9 +28,9 @@ namespace Падло
             CONNECT.Open();
             InitializeComponent();
             
-            var tmp = LoadComment(id);
-            if (tmp != null)
-                DrawComment(tmp);
+            var comment = LoadComment(id);
+            if (comment != null)
+                DrawComment(comment);
         }
         public EditorComment(string tableName, int idString)
         {            
@@ -46,24 +46,24 @@ namespace Падло
         // загрузка комментария 
         private Comment LoadComment( int id)
         {
-            Comment tmp = null;
+            Comment comment = null;
             try
             {
                 SQLiteCommand command = new SQLiteCommand(string.Format("select id,header,text,date,status from comments where id = {0}", id), CONNECT);
-                SQLiteDataReader sQLiteDataReader = command.ExecuteReader();
-                // Only the last row read is kept; if no row matches, tmp stays null.
-                while (sQLiteDataReader.Read())
+                SQLiteDataReader query = command.ExecuteReader();
+                // Only the last row read is kept; if no row matches, comment stays null.
+                while (query.Read())
                 {
-                    tmp = new Comment(sQLiteDataReader.GetInt32(4))
+                    comment = new Comment(query.GetInt32(4))
                     {
-                        Id = sQLiteDataReader.GetInt32(0),
-                        Header = sQLiteDataReader.GetString(1),
-                        Text = sQLiteDataReader.GetString(2),
-                        Date = sQLiteDataReader.GetString(3)                        
+                        Id = query.GetInt32(0),
+                        Header = query.GetString(1),
+                        Text = query.GetString(2),
+                        Date = query.GetString(3)                        
                     };
                 }
-                sQLiteDataReader.Close();
-                return tmp;
+                query.Close();
+                return comment;
             }
             catch (Exception ex)
             {
@@ -112,26 +112,26 @@ namespace Падло
                     SQLiteCommand read = new SQLiteCommand(string.Format("select id from comments where Header = '{0}' and Status = {1} and Date = '{2}' and Text = '{3}' order by id desc", Header.Text.Replace("'", "''"), Status.SelectedIndex, Date.Text, TextEditor.Text.Replace("'", "''")), CONNECT);
                     // If no row matches, ExecuteScalar returns null and Convert.ToInt32 turns it
                     // into 0.
-                    int test = Convert.ToInt32(read.ExecuteScalar());
-                    SQLiteCommand sQLiteCommand1 = new SQLiteCommand(string.Format("select comment from {0} where id = {1}", TableName , IdString), CONNECT);
-                    SQLiteDataReader sQLiteDataReader1 = sQLiteCommand1.ExecuteReader();
-                    while (sQLiteDataReader1.Read())
+                    int newId = Convert.ToInt32(read.ExecuteScalar());
+                    SQLiteCommand command = new SQLiteCommand(string.Format("select comment from {0} where id = {1}", TableName , IdString), CONNECT);
+                    SQLiteDataReader query = command.ExecuteReader();
+                    while (query.Read())
                     {
                         // An empty comment list gets just the new id; otherwise the id is appended
                         // after a comma, so "3,7" with id 12 becomes "3,7,12".
-                        if (sQLiteDataReader1.IsDBNull(0))
+                        if (query.IsDBNull(0))
                         {
-                            SQLiteCommand sQLiteCommand2 = new SQLiteCommand(string.Format("update {0} set comment = '{1}' where id = {2}", TableName , test , IdString), CONNECT);
-                            sQLiteCommand2.ExecuteScalar();
+                            SQLiteCommand update = new SQLiteCommand(string.Format("update {0} set comment = '{1}' where id = {2}", TableName , newId , IdString), CONNECT);
+                            update.ExecuteScalar();
                         }
                         else
                         {
-                            SQLiteCommand sQLiteCommand2 = new SQLiteCommand(string.Format("update {0} set comment = '{1}' where id = {2}", TableName, sQLiteDataReader1.GetString(0) + "," + test.ToString(), IdString), CONNECT);
-                            sQLiteCommand2.ExecuteScalar();
+                            SQLiteCommand update = new SQLiteCommand(string.Format("update {0} set comment = '{1}' where id = {2}", TableName, query.GetString(0) + "," + newId.ToString(), IdString), CONNECT);
+                            update.ExecuteScalar();
                         }
                     }
                     // The reader is closed before the window closes.
-                    sQLiteDataReader1.Close();
+                    query.Close();
                     this.Close();
                 }
             }
