@@ -240,12 +240,12 @@ namespace Падло
                 return;
             }
             // Trimming '\r' below also handles CRLF input.
-            string[] symbols = EditorPole.Text.Split(new[] { "\n" }, StringSplitOptions.None);
+            string[] lines = EditorPole.Text.Split(new[] { "\n" }, StringSplitOptions.None);
             char[] myChars = new char[] { '\n', '\r' };
 
-            for (int row = 0; row < symbols.Length; row++)
+            for (int row = 0; row < lines.Length; row++)
             {
-                newDocument.Add(symbols[row].Trim(myChars));
+                newDocument.Add(lines[row].Trim(myChars));
                 // Rows 0–2 (header, code, tooltip) may be blank; any later blank line stops the
                 // preview.
                 if (string.IsNullOrWhiteSpace(newDocument[row]) && row > 2)

@@ -821,7 +821,7 @@ namespace Падло
                     }
                     else
                     {
-                        TreeViewItem sorted = new TreeViewItem()
+                        TreeViewItem SecondaryCat = new TreeViewItem()
                         {
                             Header = CatSecondaryTextBlock(cats[i].Name),
                             Style = FindResource("TreeViewSecCat") as Style,
@@ -830,8 +830,8 @@ namespace Падло
                             BorderBrush = SecondaryCatRandColor(i).Item1,
                             Background = SecondaryCatRandColor(i).Item2
                         };
-                        sorted.MouseWheel += ScrollViever_MouseWheel;
-                        MainCat.Items.Add(sorted);
+                        SecondaryCat.MouseWheel += ScrollViever_MouseWheel;
+                        MainCat.Items.Add(SecondaryCat);
                         // After any insertion, scanning restarts from 0 so children of the newly
                         // placed category can be attached. The loop ends after a full pass with no
                         // insertion.
@@ -1018,23 +1018,23 @@ namespace Падло
                                         ContextMenu = cm_cont
                                     };
                                     tgc.MouseWheel += ScrollViever_MouseWheel;
-                                    int TmpInt = -1;
+                                    int ParentIndex = -1;
                                     for (int tab = k - 1; tab >= 0; tab--)
                                     {
                                         int tabmax = AllDocument[i].Blocks[j].Contents[tab].Tabulation;
                                         if (tabmax < CurrentTabulation)
                                         {
-                                            TmpInt = tab;
+                                            ParentIndex = tab;
                                             break;
                                         }
                                     }
-                                    if (TmpInt == -1)
+                                    if (ParentIndex == -1)
                                     {
                                         block.Items.Add(tgc);
                                     }
                                     else
                                     {
-                                        TreeViewItem prev = SearchTreeViewItem("content" + AllDocument[i].Blocks[j].Contents[TmpInt].Id.ToString());
+                                        TreeViewItem prev = SearchTreeViewItem("content" + AllDocument[i].Blocks[j].Contents[ParentIndex].Id.ToString());
                                         prev.Items.Add(tgc);
                                     }
                                 }
@@ -1458,9 +1458,9 @@ namespace Падло
             // Colours cycle by position. Example: i = 7 with 5 entries uses entry 2. The return
             // order is (border, background).
             int RandIndex = i % ColorsStars.Count;
-            SolidColorBrush ret = (SolidColorBrush)(new BrushConverter().ConvertFromString(ColorsStars[RandIndex].BackGround));
-            SolidColorBrush ret1 = (SolidColorBrush)(new BrushConverter().ConvertFromString(ColorsStars[RandIndex].BorderColor));
-            return (ret1, ret);
+            SolidColorBrush background = (SolidColorBrush)(new BrushConverter().ConvertFromString(ColorsStars[RandIndex].BackGround));
+            SolidColorBrush border = (SolidColorBrush)(new BrushConverter().ConvertFromString(ColorsStars[RandIndex].BorderColor));
+            return (border, background);
         }
 
         private (SolidColorBrush, SolidColorBrush) DocumentRandColor(int i)
@@ -1475,9 +1475,9 @@ namespace Падло
                 new ServiceColor { BackGround = "#F7F3FD", BorderColor = "#CEC9D4" }
             };
             int RandIndex = i % ColorsStars.Count;
-            SolidColorBrush ret = (SolidColorBrush)(new BrushConverter().ConvertFromString(ColorsStars[RandIndex].BackGround));
-            SolidColorBrush ret1 = (SolidColorBrush)(new BrushConverter().ConvertFromString(ColorsStars[RandIndex].BorderColor));
-            return (ret1, ret);
+            SolidColorBrush background = (SolidColorBrush)(new BrushConverter().ConvertFromString(ColorsStars[RandIndex].BackGround));
+            SolidColorBrush border = (SolidColorBrush)(new BrushConverter().ConvertFromString(ColorsStars[RandIndex].BorderColor));
+            return (border, background);
         }
 
         private void ChandgeStatusColor(object sender, RoutedEventArgs e)//смена статуса
@@ -1743,8 +1743,8 @@ namespace Падло
                 var array2 = SearchContentInTable(id).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < array2.Length; i++)
                 {
-                    TreeViewItem block = SearchTreeViewItem("content" + array2[i]);
-                    StackPanel stackPanel = block.Header as StackPanel;
+                    TreeViewItem content = SearchTreeViewItem("content" + array2[i]);
+                    StackPanel stackPanel = content.Header as StackPanel;
 
                     foreach (var item in stackPanel.Children)
                     {

@@ -645,8 +645,8 @@ namespace Падло
                 string[] additional = thisString.ToolTip.Split(new[] { "|n", "|N" }, StringSplitOptions.None);
                 for (int i = 0; i < additional.Length; i++)
                 {
-                    TextBlock addittt = new TextBlock { FontSize = 14, FontFamily = new FontFamily("Veranda"), Text = additional[i] + " " };
-                    stackPanel.Children.Add(addittt);
+                    TextBlock addText = new TextBlock { FontSize = 14, FontFamily = new FontFamily("Veranda"), Text = additional[i] + " " };
+                    stackPanel.Children.Add(addText);
                 }
                 inf.ToolTip = border;
                 panelToRet.Children.Add(inf);
@@ -700,8 +700,8 @@ namespace Падло
                 string[] additional = thisString.ToolTip.Split(new[] { "|n", "|N" }, StringSplitOptions.None);
                 for (int i = 0; i < additional.Length; i++)
                 {
-                    TextBlock addittt = new TextBlock { FontSize = 14, FontFamily = new FontFamily("Veranda"), Text = additional[i] + " " };
-                    stackPanel.Children.Add(addittt);
+                    TextBlock addText = new TextBlock { FontSize = 14, FontFamily = new FontFamily("Veranda"), Text = additional[i] + " " };
+                    stackPanel.Children.Add(addText);
                 }
                 inf.ToolTip = border;
                 panelToRet.Children.Add(inf);
@@ -762,8 +762,8 @@ namespace Падло
                     main.Loaded += OpenChildTreeVievItem;
                     // This item is created by DrawAllCategories. If that failed, the lookup
                     // returns null and Items.Add throws.
-                    var catTag = SearchTreeViewItem(ReturnCatTagForTable(allTables[tab].Name));
-                    catTag.Items.Add(main);
+                    var catItem = SearchTreeViewItem(ReturnCatTagForTable(allTables[tab].Name));
+                    catItem.Items.Add(main);
                     for (int blok = 0; blok < allTables[tab].Blocks.Count; blok++)
                     {
                         TreeViewItem bloksItem = new TreeViewItem { Header = BlockConverter(allTables[tab].Blocks[blok], "blocks"), Tag = "block" + allTables[tab].Name, };
@@ -993,13 +993,13 @@ namespace Падло
         /// </summary>
         private TextBlock TextToTag(string text)
         {
-            TextBlock toRed = new TextBlock { FontSize = 14, FontFamily = new FontFamily("Veranda") };
+            TextBlock transformedText = new TextBlock { FontSize = 14, FontFamily = new FontFamily("Veranda") };
             Boolean isBold = false;
             Boolean isItalic = false;
             Boolean isDecorate = false;
             Boolean isStrike = false;
             Boolean isClrBLue = false;
-            Boolean isEditor = false;
+            Boolean isChoiceText = false;
             List<string> recurData = CustomSplitter(text);
             for (int i = 0; i < recurData.Count; i++)
             {
@@ -1030,7 +1030,7 @@ namespace Падло
                 }
                 else if (recurData[i] == "[BB]")
                 {
-                    isEditor = true;
+                    isChoiceText = true;
                     continue;
                 }
                 else if (recurData[i] == "[/FB]")
@@ -1060,38 +1060,38 @@ namespace Падло
                 }
                 else if (recurData[i] == "[/BB]")
                 {
-                    isEditor = false;
+                    isChoiceText = false;
                     continue;
                 }
                 else
                 {
-                    Run toToRed = new Run { FontWeight = isBold ? FontWeights.Bold : FontWeights.Normal, FontStyle = isItalic ? FontStyles.Italic : FontStyles.Normal};
-                    toToRed.Text = recurData[i];
+                    Run run = new Run { FontWeight = isBold ? FontWeights.Bold : FontWeights.Normal, FontStyle = isItalic ? FontStyles.Italic : FontStyles.Normal};
+                    run.Text = recurData[i];
                     if (isDecorate)
                     {
-                        toToRed.TextDecorations = TextDecorations.Underline;
+                        run.TextDecorations = TextDecorations.Underline;
                     }
                     // Strikethrough replaces underline when both are on, because TextDecorations
                     // is assigned rather than combined.
                     if (isStrike)
                     {
-                        toToRed.TextDecorations = TextDecorations.Strikethrough;
+                        run.TextDecorations = TextDecorations.Strikethrough;
                     }
                     if (isClrBLue)
                     {
-                        toToRed.Foreground = Brushes.DodgerBlue;
+                        run.Foreground = Brushes.DodgerBlue;
                     }
                     // [BB] sets its own foreground after [FR], so it wins when both are active.
-                    if (isEditor)
+                    if (isChoiceText)
                     {
-                        toToRed.Foreground = Brushes.White;
-                        toToRed.Background = Brushes.Black;
+                        run.Foreground = Brushes.White;
+                        run.Background = Brushes.Black;
                     }
-                    toRed.Inlines.Add(toToRed);
+                    transformedText.Inlines.Add(run);
                     continue;
                 }
             }
-            return toRed;
+            return transformedText;
         }
         /// <summary>
         /// Splits text into plain pieces and whole "[...]" tokens. For example, "a[FB]b[/FB]" gives
