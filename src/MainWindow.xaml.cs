@@ -41,8 +41,7 @@ namespace Падло
         private void SetWinBackgroud()
         {
             string[] files = Directory.GetFiles($"{directory}\\images\\");
-            List<string> listFiles = new List<string>();
-            listFiles = files.Where(t => t.ToLower().EndsWith(".png") || t.ToLower().EndsWith(".jpg") || t.ToLower().EndsWith(".jpeg")).ToList();
+            List<string> listFiles = files.Where(t => t.ToLower().EndsWith(".png") || t.ToLower().EndsWith(".jpg") || t.ToLower().EndsWith(".jpeg")).ToList();
             if (listFiles.Count > 0)
             {
                 int rnd = new Random().Next(0, listFiles.Count);
@@ -64,8 +63,7 @@ namespace Падло
             OpenFileDialog OFD = new OpenFileDialog();
             if (OFD.ShowDialog() != true)
                 return;
-            List<string> data = new List<string>();
-            data = File.ReadAllLines(OFD.FileName).ToList();
+            List<string> data = File.ReadAllLines(OFD.FileName).ToList();
             Import(data, 1);
         }
 
@@ -730,8 +728,7 @@ namespace Падло
                     }
                 }
             }
-            var ArrayToRet = itemsFull.Where(t => t.Tag.ToString() == tag).FirstOrDefault();
-            return ArrayToRet;
+            return itemsFull.Where(t => t.Tag.ToString() == tag).FirstOrDefault();
         }
 
         public static IEnumerable<T> FindLogicalChildren<T>(DependencyObject depObj) where T : DependencyObject
@@ -1095,14 +1092,12 @@ namespace Падло
 
         private TextBlock CatMainTextBlock(string text)
         {
-            TextBlock text1 = new TextBlock { Text = text, FontFamily = new FontFamily("Veranda"), FontSize = 14, FontWeight = FontWeights.Thin };
-            return text1;
+            return new TextBlock { Text = text, FontFamily = new FontFamily("Veranda"), FontSize = 14, FontWeight = FontWeights.Thin };
         }
 
         private TextBlock CatSecondaryTextBlock(string text)
         {
-            TextBlock text1 = new TextBlock { Text = text, FontFamily = new FontFamily("Veranda"), FontSize = 14 };
-            return text1;
+            return new TextBlock { Text = text, FontFamily = new FontFamily("Veranda"), FontSize = 14 };
         }
 
         private StackPanel ContentConverter(Content thisString, string tableName)//создает стат панель для аттачмента в hedaer TreeViewItem - конкретно для content (находится в grid стэк панели) стат панель состоит из элипса и текст блока
@@ -1195,7 +1190,7 @@ namespace Падло
                 stackPanel.Children.Add(toolIcon);
             }
             // The "@" marker appears only for a comment that is not null, empty or a single space.
-            if (thisString.Comment != null && thisString.Comment != ' '.ToString() && thisString.Comment != String.Empty)
+            if (thisString.Comment != null && thisString.Comment != " " && thisString.Comment != String.Empty)
             {
                 TextBlock commentIcon = new TextBlock() { Text = "\t@", Foreground = Brushes.Teal, FontWeight = FontWeights.Bold };
                 stackPanel.Children.Add(commentIcon);
@@ -1294,7 +1289,7 @@ namespace Падло
                 toolIcon.ToolTip = border;
                 stackPanel.Children.Add(toolIcon);
             }
-            if (thisString.Comment != null && thisString.Comment != ' '.ToString() && thisString.Comment != String.Empty)
+            if (thisString.Comment != null && thisString.Comment != " " && thisString.Comment != String.Empty)
             {
                 TextBlock commentIcon = new TextBlock() { Text = "\t@", Foreground = Brushes.Teal, FontWeight = FontWeights.Bold };
                 stackPanel.Children.Add(commentIcon);
@@ -1431,8 +1426,7 @@ namespace Падло
                     }
                     else
                     {
-                        var TextFromStrings = tmp.Substring(0, OpenBracket);
-                        returnList.Add(TextFromStrings);
+                        returnList.Add(tmp.Substring(0, OpenBracket));
                         tmp = tmp.Substring(OpenBracket, tmp.Length - OpenBracket);
                     }
                 }
@@ -1487,7 +1481,7 @@ namespace Падло
                 MenuItem mi = sender as MenuItem;
                 // The target is the Ellipse or Rectangle the menu opened on. Its parent StackPanel
                 // carries the "id+table" Tag.
-                Shape target = ((MenuItem)sender).Parent as ContextMenu != null ? (Shape)((ContextMenu)((MenuItem)sender).Parent).PlacementTarget : null;
+                Shape target = mi.Parent as ContextMenu != null ? (Shape)((ContextMenu)mi.Parent).PlacementTarget : null;
                 StackPanel parent = target.Parent as StackPanel;
                 string my_id_with_table_name = parent.Tag.ToString();
                 string id_string = string.Empty;

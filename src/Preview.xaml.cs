@@ -586,8 +586,7 @@ namespace Падло
             // attach the document. If no row matches, ExecuteScalar gives null and
             // Convert.ToString turns it into an empty string.
             SQLiteCommand getCatTag = new SQLiteCommand($@"select c.name from all_tables a join categories c ON c.id = a.cat_id where a.name = '{tableName.Replace("'", "''")}' and a.id = 0", CONNECT);
-            string res = Convert.ToString(getCatTag.ExecuteScalar());
-            return res;
+            return Convert.ToString(getCatTag.ExecuteScalar());
         }
         /// <summary>
         /// Builds a block header: a square marker, the formatted text, and an optional "[?]"
@@ -711,8 +710,7 @@ namespace Падло
         }
         private TextBlock CatMainTextBlock(string text)
         {
-            TextBlock textBlockr = new TextBlock { Text = text, FontFamily = new FontFamily("Veranda"), FontSize = 14, FontWeight = FontWeights.Thin };
-            return textBlockr;
+            return new TextBlock { Text = text, FontFamily = new FontFamily("Veranda"), FontSize = 14, FontWeight = FontWeights.Thin };
         }
         #endregion
         #region ExtraDrawers
@@ -953,10 +951,9 @@ namespace Падло
                 }
             }
 
-            var search = allTreeViewItems
+            return allTreeViewItems
                 .Where(t => t.Tag.ToString() == tag)
                 .FirstOrDefault();
-            return search;
         }
         /// <summary>
         /// Depth-first and lazy. It yields matches at any depth, including children of matches.
@@ -1127,8 +1124,7 @@ namespace Падло
                     }
                     else
                     {
-                        string talk = recurText.Substring(0, firstIndex);
-                        splittedText.Add(talk);
+                        splittedText.Add(recurText.Substring(0, firstIndex));
                         recurText = recurText.Substring(firstIndex, recurText.Length - firstIndex);
                     }
                 }
