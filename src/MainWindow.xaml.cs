@@ -317,7 +317,7 @@ namespace Падло
                     }
                     else
                     {
-                        SaveAndReturnIDContent(i);
+                        SaveContent(i);
                     }
                 }
             }
@@ -360,7 +360,7 @@ namespace Падло
                 return id;
             }
 
-            void SaveAndReturnIDContent(int i)
+            void SaveContent(int i)
             {
                 (string, string, string, string, int) SplitedStrings = SplitString(data[i]);
                 string comment = SplitedStrings.Item1;
