@@ -100,8 +100,8 @@ namespace Падло
             return null;
         }
         /// <summary>
-        /// The id list is pasted into an IN clause, so it must be a valid comma-separated list of
-        /// numbers; an empty string makes the SQL invalid.
+        /// The id list is pasted into an IN clause, so it must be a comma-separated list of
+        /// numbers; an empty or null list gives "IN ()", which matches no row.
         /// </summary>
         private List<Comment> LoadComment(string listComments)
         {

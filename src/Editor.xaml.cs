@@ -326,7 +326,7 @@ namespace Падло
                 newCatId = Convert.ToInt32((Categories.SelectedItem as ComboBoxItem).Tag);
                 string findBlocks = SearchBlockInTable(0);
                 // The draft rows with table id 0 and their blocks and contents are deleted before
-                // Preview. An empty block list puts an invalid "IN ()" into both deletes.
+                // Preview. An empty block list gives "IN ()", so both deletes remove nothing.
                 SQLiteCommand command = new SQLiteCommand("delete from all_tables where id = 0", CONNECT);
                 command.ExecuteScalar();
                 SQLiteCommand command1 = new SQLiteCommand("Delete from blocks where id IN (" + findBlocks + ")", CONNECT);
