@@ -867,12 +867,12 @@ namespace Падло
                 {
                     if (control is DependencyObject)
                     {
-                        DependencyObject treeViewItem = (DependencyObject)control;
-                        if (treeViewItem as TreeViewItem != null)
+                        DependencyObject depObj = (DependencyObject)control;
+                        if (depObj as TreeViewItem != null)
                         {
-                            itemList.Add((TreeViewItem)treeViewItem);
+                            itemList.Add((TreeViewItem)depObj);
                         }
-                        foreach (TreeViewItem subControl in FindLogicalChildren<TreeViewItem>(treeViewItem))
+                        foreach (TreeViewItem subControl in FindLogicalChildren<TreeViewItem>(depObj))
                         {
                             itemList.Add(subControl);
                         }
@@ -938,12 +938,12 @@ namespace Падло
             {
                 if (control is DependencyObject)
                 {
-                    DependencyObject treeViewItem = (DependencyObject)control;
-                    if (treeViewItem as TreeViewItem != null)
+                    DependencyObject depObj = (DependencyObject)control;
+                    if (depObj as TreeViewItem != null)
                     {
-                        allTreeViewItems.Add((TreeViewItem)treeViewItem);
+                        allTreeViewItems.Add((TreeViewItem)depObj);
                     }
-                    foreach (TreeViewItem subControl in FindLogicalChildren<TreeViewItem>(treeViewItem))
+                    foreach (TreeViewItem subControl in FindLogicalChildren<TreeViewItem>(depObj))
                     {
                         allTreeViewItems.Add(subControl);
                     }
